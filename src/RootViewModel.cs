@@ -77,7 +77,7 @@ namespace SetupBootstrapper
             // choice.
             string lcidFromPreviousRun = SetupBoot.Model.InstallLanguage;
             if (lcidFromPreviousRun != "en")
-                selectedCulture = new System.Globalization.CultureInfo(lcidFromPreviousRun);
+                selectedCulture = new System.Globalization.CultureInfo(int.Parse(lcidFromPreviousRun));
 
             // The configured list is separated by ';'; the token "regional" adds a "Use regional
             // settings" entry instead of a culture.
@@ -371,7 +371,7 @@ namespace SetupBootstrapper
         {
             // Looks up by the stored LCID, not by View.Language, so it works before the view is
             // created.
-            return SetupBootstrapper.Translate.TranslateString(System.Globalization.CultureInfo.GetCultureInfo(SetupBoot.Model.InstallLanguage).IetfLanguageTag, id);
+            return SetupBootstrapper.Translate.TranslateString(SetupBoot.Model.InstallLanguageTag, id);
         }
 
         public bool AquireError
