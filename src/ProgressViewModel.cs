@@ -55,10 +55,7 @@ namespace SetupBootstrapper
             DateTime start;
             lock (this.packageStartTimes)
             {
-                if (!this.packageStartTimes.TryGetValue(packageId, out start))
-                {
-                    start = DateTime.UtcNow;
-                }
+                start = this.packageStartTimes[packageId];
             }
 
             int time = (int)(DateTime.UtcNow - start).TotalMilliseconds;
