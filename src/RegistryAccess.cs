@@ -93,6 +93,7 @@ namespace SetupBootstrapper
         public static string GetRegKey64DWORD(UIntPtr inHive, string inKeyName, string inPropertyName)
         {
             var hkey = UIntPtr.Zero;
+            var lpData = IntPtr.Zero;
             try
             {
                 var result = NativeMethods.RegOpenKeyEx(inHive, inKeyName, 0, (int)(RegSAM.QueryValue | RegSAM.WOW64_64Key), out hkey);
@@ -103,7 +104,6 @@ namespace SetupBootstrapper
                 var sizeInBytes = 0;
 
                 var lpType = RegistryValueKind.DWord;
-                var lpData = IntPtr.Zero;
 
                 // The first call passes no buffer, only to learn the value's size in bytes.
                 if (NativeMethods.RegQueryValueEx(hkey, inPropertyName, 0, ref lpType, IntPtr.Zero, ref sizeInBytes) != 0)
@@ -126,6 +126,10 @@ namespace SetupBootstrapper
                 if (hkey != UIntPtr.Zero)
                 {
                     NativeMethods.RegCloseKey(hkey);
+                }
+                if (lpData != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(lpData);
                 }
             }
         }
@@ -168,6 +172,7 @@ namespace SetupBootstrapper
         public static bool SetValue64(UIntPtr rootKey, string regPath, string valName, object value, RegistryValueKind type)
         {
             var hKey = UIntPtr.Zero;
+            var dataPtr = IntPtr.Zero;
 
             try
             {
@@ -179,7 +184,6 @@ namespace SetupBootstrapper
                 }
 
                 int size = 0;
-                var dataPtr = IntPtr.Zero;
 
                 switch (type)
                 {
@@ -219,6 +223,8 @@ namespace SetupBootstrapper
             {
                 if (hKey != UIntPtr.Zero)
                     NativeMethods.RegCloseKey(hKey);
+                if (dataPtr != IntPtr.Zero)
+                    Marshal.FreeHGlobal(dataPtr);
             }
 
             return true;

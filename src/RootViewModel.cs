@@ -154,11 +154,10 @@ namespace SetupBootstrapper
                     selectedCulture = AvailableLanguages[_indexMatch] as CultureInfo;
             }
 
-            // With no match the index falls back to "en" in the unsorted config list, which can
-            // differ from its position in AvailableLanguages.
+            // With no match the index falls back to English's position in AvailableLanguages.
             if (_indexMatch < 0)
             {
-                _indexMatch = languages.IndexOf("en");
+                _indexMatch = availableLanguagesSorted.IndexOf(new CultureInfo("en"));
             }
                 
             // Runs even without a match, keeping the OS culture or the stored language as the

@@ -52,11 +52,12 @@ namespace SetupBootstrapper
         {
             try
             {
-                // Setting mutex to null makes a second call do nothing; a release from a thread
-                // that does not own it is swallowed.
+                // Setting mutex to null makes a second call do nothing. Only the first instance
+                // owns the mutex; one that opened the existing mutex just closes its handle.
                 if (mutex != null)
                 {
-                    mutex.ReleaseMutex();
+                    if (!existingClient)
+                        mutex.ReleaseMutex();
                     mutex.Close();
                     mutex = null;
                     existingClient = false;

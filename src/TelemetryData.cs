@@ -151,9 +151,9 @@ namespace SetupBootstrapper
                 if (installEvent == InstallEvent.WrapperDownloadError || installEvent == InstallEvent.MsiDownloadError || installEvent == InstallEvent.MsiInstallError
                     || installEvent == InstallEvent.MsiUninstallError)
                 {
-                    // For error events the description is appended to the version, e.g. "2.1.340
-                    // timeout", and the measure is "Error".
-                    version += " " + eventDescription;
+                    // For error events the escaped description is appended to the version, e.g.
+                    // "2.1.340 timeout", and the measure is "Error".
+                    version += " " + Uri.EscapeDataString(eventDescription);
                     measure = "Error";
                 }
                 else if (installEvent == InstallEvent.WrapperDownloadFinished || installEvent == InstallEvent.MsiDownloadFinished ||
@@ -210,24 +210,27 @@ namespace SetupBootstrapper
         private static String AddSystemInfo()
         {
             // Built once and cached; if both parts fail it stays empty and is rebuilt on the next
-            // call.
+            // call. Send threads can get here at once, so the parts are joined locally and stored
+            // in one step.
             if (systemInfo == "")
             {
+                String info = "";
                 try
                 {
                     String os = SystemInfo.GetSystemDescription('|');
                     // Escaped because the OS name contains spaces and the '|' separators.
-                    systemInfo += "&OS=" + Uri.EscapeDataString(os);
+                    info += "&OS=" + Uri.EscapeDataString(os);
                 }
                 catch
                 { }
 
                 try
                 {
-                    systemInfo += "&SysLng=" + System.Globalization.CultureInfo.InstalledUICulture.Name;
+                    info += "&SysLng=" + System.Globalization.CultureInfo.InstalledUICulture.Name;
                 }
                 catch
                 { }
+                systemInfo = info;
             }
             return systemInfo;
         }
