@@ -45,8 +45,7 @@ namespace SetupBootstrapper
         /// </summary>
         public static string GetRegKey64(string inKeyName, string inPropertyName, bool isDWORD = false)
         {
-            var rootKey = new UIntPtr();
-
+            UIntPtr rootKey;
             var path = ProcessKeyPath(inKeyName, out rootKey);
             if (!isDWORD)
             {
@@ -67,12 +66,11 @@ namespace SetupBootstrapper
                 if (result != 0)
                     return null;
 
-                var lpType = new UInt32();
-                var lpcbData = new UInt32();
+                UInt32 lpType = 0;
                 // The size is in bytes: 1024 bytes holds 512 UTF-16 characters, inside the
                 // 1024-character builder. A longer value makes the query return non-zero, giving
                 // null.
-                lpcbData = 1024;
+                UInt32 lpcbData = 1024;
                 var lpData = new StringBuilder(1024);
                 result = NativeMethods.RegQueryValueEx(hkey, inPropertyName, IntPtr.Zero, ref lpType, lpData, ref lpcbData);
 
@@ -111,7 +109,6 @@ namespace SetupBootstrapper
 
                 // A zero-length value gives null rather than a number.
                 if (sizeInBytes == 0)
-
                     return null;
 
                 lpData = Marshal.AllocHGlobal(sizeInBytes); // this will contain the int.
@@ -136,7 +133,7 @@ namespace SetupBootstrapper
 
         public static bool SetRegValue64(string inKeyName, string valName, object value, RegistryValueKind type)
         {
-            var rootKey = new UIntPtr();
+            UIntPtr rootKey;
             var path = ProcessKeyPath(inKeyName, out rootKey);
             return SetValue64(rootKey, path, valName, value, type);
         }
