@@ -28,7 +28,6 @@ namespace SetupBootstrapper
         {
             var MacString = "";
 
-            IPGlobalProperties.GetIPGlobalProperties();
             var adapters = NetworkInterface.GetAllNetworkInterfaces();
             // With no adapters at all the result is an empty string, not a hash.
             if (adapters == null || adapters.Length < 1)
@@ -38,7 +37,6 @@ namespace SetupBootstrapper
 
             foreach (var adapter in adapters)
             {
-                adapter.GetIPProperties();
                 var address = adapter.GetPhysicalAddress();
                 if (address.Equals(PhysicalAddress.None))
                 {
@@ -50,8 +48,7 @@ namespace SetupBootstrapper
                 MacString += address.ToString();
             }
 
-            MacString = CalculateMD5Hash(MacString);
-            return MacString;
+            return CalculateMD5Hash(MacString);
         }
     }
 }

@@ -11,9 +11,7 @@ namespace SetupBootstrapper
         /// </summary>
         public static String GetSystemDescription(Char separator)
         {
-            String result = "";
-
-            result = RegistryAccess.GetRegKey64(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", false);
+            String result = RegistryAccess.GetRegKey64(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", false);
 
             result += separator + RegistryAccess.GetRegKey64(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CSDVersion", false);
             result += separator + RegistryAccess.GetRegKey64(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentVersion", false);

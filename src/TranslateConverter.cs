@@ -19,8 +19,7 @@ namespace SetupBootstrapper
 
             if (value is string)
             {
-                string valueString = (string)value;
-                myCulture = valueString;
+                myCulture = (string)value;
             }
 
             return Translate.TranslateString(myCulture, (string)parameter);
